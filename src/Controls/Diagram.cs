@@ -470,7 +470,7 @@ namespace SoaringDotNET.Controls
 							y1 = (int)((double)graphY - ((double)values[0]-min) * graphHeight / length);
 							// Consecutive points are joined by lines. Each segment runs from index
 							// j to j+1 and the loop stops at the next-to-last j.
-							for(int j=1; j<values.Length-1; j+=1)
+							for(int j=0; j<values.Length-1; j+=1)
 							{
 								x2 = graphX+(currentFlight[j+1].fixTime-start)*graphWidht/time;
 								y2 = (int)((double)graphY - ((double)values[j+1]-min) * graphHeight / length);
