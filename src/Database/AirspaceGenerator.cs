@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Windows.Forms;
 
 using SoaringDotNET.Data;
+using Country = SoaringDotNET.Data.DafifCountry;
 
 namespace SoaringDotNET.Database
 {
