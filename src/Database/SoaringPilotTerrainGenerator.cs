@@ -275,7 +275,7 @@ namespace SoaringDotNET.Database
                     // This is the number of output columns still inside the left tile: 4800 minus
                     // the skipped columns. The rest come from the right tile.
                     xStartFile = (short)(Math.Abs((LeftSectorLon - sectorRight) / 2 / GCONST) - xStartOffsetInFile);
-                    xBufStart = (short)Math.Abs((rightLon - (LeftSectorLon + 40.0)) / GCONST);
+                    xBufStart = (short)(Math.Abs((rightLon - (LeftSectorLon + 40.0)) / GCONST) + 1);
                 }
                 else
                 {
