@@ -1,14 +1,17 @@
 using System.Collections;
+using SoaringDotNET.Optimization;
 
 namespace SoaringDotNET.Data
 {
 	/// <summary>
-	/// An ordered list of waypoints.
+	/// An ordered list of waypoints, each with its sector.
 	/// </summary>
 	public class Task : IEnumerable
 	{
 		private ArrayList wayPoints = new ArrayList();
+		private ArrayList sectors = new ArrayList();
 		private string name;
+		private OptimizeTypes optimizedFor;
 
 		public Task() : this("")
 		{
@@ -38,11 +41,29 @@ namespace SoaringDotNET.Data
 		public void Add(WayPoint wp)
 		{
 			wayPoints.Add(wp);
+			sectors.Add(new SectorDefinition());
 		}
 
 		public void Clear()
 		{
 			wayPoints.Clear();
+			sectors.Clear();
+		}
+
+		public SectorDefinition GetSector(int idx)
+		{
+			return (SectorDefinition)sectors[idx];
+		}
+
+		public void SetSector(int idx, SectorDefinition sector)
+		{
+			sectors[idx] = sector;
+		}
+
+		public OptimizeTypes OptimizedFor
+		{
+			get { return optimizedFor; }
+			set { optimizedFor = value; }
 		}
 
 		public IEnumerator GetEnumerator()
