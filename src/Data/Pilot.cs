@@ -1,0 +1,8 @@
+namespace SoaringDotNET.Data
+{
+	public class Pilot
+	{
+		public string FirstName = "";
+		public string LastName = "";
+	}
+}
