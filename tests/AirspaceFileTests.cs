@@ -183,7 +183,7 @@ namespace GliderTools.Tests
 
 			string text = Write(new SUAFileHandlerTimNewport(), elements);
 			// only restricted-style types carry their id in the title
-			Assert.Contains("TITLE=LANGEN\r\n", text.Replace("\r\n", "\n").Replace("\n", "\r\n"));
+			Assert.Contains("TITLE=LANGEN" + System.Environment.NewLine, text);
 			Assert.Contains("TITLE=EGD123:WESTON", text);
 			((Airspace)spaces[1]).name = "EGD123:WESTON";
 

@@ -61,6 +61,26 @@ namespace GliderTools.Tests
 		}
 
 		[Fact]
+		public void TheCurveRunsThroughEveryFix()
+		{
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				string[] drawn = new string[2];
+				for (int k = 0; k < 2; k++)
+				{
+					// the second fix alone differs, the range stays the same
+					Flight flight = NorthboundFlight(5);
+					flight[1].pAlt = k == 0 ? 620 : 1000;
+					flight[4].pAlt = 1000;
+					form.diagram.Switch(flight);
+					drawn[k] = Pixels(Draw(form.diagram));
+				}
+				Assert.NotEqual(drawn[0], drawn[1]);
+			}
+		}
+
+		[Fact]
 		public void SpeedVarioAndRecordingTimeComeFromTheFixes()
 		{
 			Flight flight = NorthboundFlight(3);
