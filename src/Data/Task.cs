@@ -25,7 +25,6 @@ namespace SoaringDotNET.Data
 		public string Name
 		{
 			get { return name; }
-			set { name = value; }
 		}
 
 		public int Count
