@@ -137,6 +137,19 @@ namespace GliderTools.Tests
 		}
 
 		[Fact]
+		public void OpenAirOutlineStartingWithAnArcKeepsItsSegmentsWhenWrittenAgain()
+		{
+			string text = "AC R\nAN ARC FIRST\nAL GND\nAH FL100\nV X=50:00:00 N 009:00:00 E\n" +
+				"DB 50:05:00 N 009:00:00 E, 50:00:00 N 009:07:47 E\nDP 49:50:00 N 009:00:00 E\n";
+			ArrayList spaces = new SUAFileHandlerOpenAir().ReadFile(Reader(text));
+			// the arc, the line and the one that closes the outline
+			Assert.Equal(3, ((Airspace)Assert.Single(spaces)).points.Count);
+			ArrayList elements = new ArrayList();
+			elements.Add(new ClassProhibited((Airspace)spaces[0]));
+			AssertSame(spaces, new SUAFileHandlerOpenAir().ReadFile(Reader(Write(new SUAFileHandlerOpenAir(), elements))));
+		}
+
+		[Fact]
 		public void ReadsTimNewportPeace()
 		{
 			ArrayList spaces = new SUAFileHandlerTimNewport().ReadFile(Reader(Tnp));

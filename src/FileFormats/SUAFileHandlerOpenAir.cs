@@ -78,7 +78,7 @@ namespace SoaringDotNET.FileFormats
                 file.Add(String.Format("AL {0}", airspace.lowerBound));
 
                 first = true;
-                // The first line segment writes its start point too. After that, each segment
+                // A line that opens the outline writes its start point too. After that, each segment
                 // writes only its end point, because consecutive segments share endpoints.
                 foreach (AirspaceSegment segment in el)
                 {
@@ -107,6 +107,7 @@ namespace SoaringDotNET.FileFormats
                             }
                             file.Add(String.Format(AppContents.ni, "V X={0} {1}", WgsPoint.ToColonString(segment.latCenter, true), WgsPoint.ToColonString(segment.lonCenter, false)));
                             file.Add(String.Format("DB {0} {1}, {2} {3}", WgsPoint.ToColonString(segment.latFrom, true), WgsPoint.ToColonString(segment.lonFrom, false), WgsPoint.ToColonString(segment.latTo, true), WgsPoint.ToColonString(segment.lonTo, false)));
+                            first = false;
                             break;
                     }
                 }
