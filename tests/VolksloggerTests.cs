@@ -117,6 +117,35 @@ namespace GliderTools.Tests
 		}
 
 		[Fact]
+		public void ATaskFillingAllTenSlotsKeepsItsLanding()
+		{
+			VolksloggerDatabase db = new VolksloggerDatabase();
+			Task task = new Task("Full");
+			for (int i = 0; i < 12; i++)
+				task.Add(new WayPoint(-i * 6000, i * 6000, "TP" + i));
+			db.tasks.Add(task);
+
+			Task t = (Task)new VolksloggerDatabase(db.BuildDB()).tasks[0];
+			Assert.Equal(12, t.Count);
+			Assert.Equal("TP1", t[0].longName);
+			Assert.Equal("TP10", t[10].longName);
+			Assert.Equal("TP10", t[11].longName);
+		}
+
+		[Fact]
+		public void ALineWidthKeepsItsHalfKilometres()
+		{
+			VolksloggerDatabase db = new VolksloggerDatabase();
+			for (int i = 0; i < 4; i++)
+				db.declarationTask.Add(new WayPoint(-i * 6000, i * 6000, "TP" + i));
+			db.declarationTask.SetSector(0, Sector(SectorTypes.Line, 90, 1500, 0));
+
+			SectorDefinition line = new VolksloggerDatabase(db.BuildDB()).declarationTask.GetSector(0);
+			Assert.Equal(SectorTypes.Line, line.sectorType);
+			Assert.Equal(1500, line.radius1);
+		}
+
+		[Fact]
 		public void KeepsAtMost500Waypoints25Pilots25Tasks()
 		{
 			VolksloggerDatabase db = new VolksloggerDatabase();

@@ -454,7 +454,7 @@ namespace SoaringDotNET.Recorders
                     // value; the first x from 1 up that divides it with a quotient of 15 or less
                     // is used. Example: radius1 5000 gives 10, so h=1, r=10, byte 0x1A. If no pair
                     // fits, the byte is 0.
-                    int radius = sector.radius1 / 1000 * 2;
+                    int radius = sector.radius1 * 2 / 1000;
                     int r = 0;
                     for (int x = 1; x <= 15; x++)
                     {
@@ -614,13 +614,13 @@ namespace SoaringDotNET.Recorders
 			pos += 14;
 			t = new Task(s);
 			// Waypoints
-			for(int i=0;i<10;i++)
+			for(int i=0;i<=10;i++)
 			{
-				wp = this.GetWP((int)pos,dbBlock);
+				wp = i<10 ? this.GetWP((int)pos,dbBlock) : null;
 				// Stops at the first slot whose name does not start with a letter or digit, such
-				// as 0xFF padding. The first point is added twice as takeoff and the last as
-				// landing; a task with no valid slot would index t[-1].
-				if(Char.IsLetterOrDigit(wp.longName[0]))
+				// as 0xFF padding, or after the tenth slot. The first point is added twice as
+				// takeoff and the last as landing; a task with no valid slot would index t[-1].
+				if(wp!=null && Char.IsLetterOrDigit(wp.longName[0]))
 				{
 					if(t.Count==0) t.Add(wp); // Add takeoff OZ for first WP
 					t.Add(wp);
