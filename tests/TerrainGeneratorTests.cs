@@ -139,6 +139,33 @@ namespace GliderTools.Tests
 		}
 
 		[Fact]
+		public void CutsABoxWhoseBottomEdgeLiesInTheFirstRowOfTheLowerTile()
+		{
+			WriteTile("W020N90.DEM", 90, -20, 5880, 5999);
+			WriteTile("W020N40.DEM", 40, -20, 0, 0);
+			BuildAndCheck(41, 10, 39.996, 11);
+		}
+
+		[Fact]
+		public void ABoxEdgeOnATileBorderTakesItsCellsFromTheTileThatHoldsThem()
+		{
+			// east edge on the border: its column is column 0 of the tile to the east
+			WriteTile("W060S10.DEM", -10, -60, 240, 360);
+			WriteTile("W020S10.DEM", -10, -20, 240, 360);
+			BuildAndCheck(-12, -21, -13, -20);
+
+			// south edge on the border: its row is row 0 of the tile below
+			WriteTile("W020N90.DEM", 90, -20, 5880, 5999);
+			WriteTile("W020N40.DEM", 40, -20, 0, 0);
+			BuildAndCheck(41, 10, 40, 11);
+
+			// no tile holds the row at 60 S: the box is refused, nothing is written
+			string file = Path.Combine(dir, "south.pdb");
+			Assert.ThrowsAny<Exception>(() => new SoaringPilotTerrainGenerator { DEMFilePath = dir }.BuildSPTerrainDB(file, -59, -31, -60, -30));
+			Assert.False(File.Exists(file));
+		}
+
+		[Fact]
 		public void CutsABoxAcrossFourTiles()
 		{
 			WriteTile("W020N90.DEM", 90, -20, 5970, 5999);

@@ -259,7 +259,7 @@ namespace SoaringDotNET.Database
                     // This is the number of output rows still inside the top tile: 6000 rows minus
                     // the rows already skipped. Below that, rows come from the lower tile(s).
                     yStartFile = (short)(Math.Abs((TopSectorLat - sectorBottom) / 2 / GCONST) - yStartOffsetInFile);
-                    yBufStart = (short)Math.Abs((TopSectorLat - 50.0-bottomLat)/GCONST);
+                    yBufStart = (short)(Math.Abs((TopSectorLat - 50.0-bottomLat)/GCONST) + 1);
                 }
                 else
                 {
@@ -358,10 +358,10 @@ namespace SoaringDotNET.Database
                 sectorBottom=sectorLat-50;
                 sectorRight=sectorLon + 40;
 
-                // The edges are inclusive, so a point on a shared tile border matches whichever
-                // tile comes first in DEMNames.
-                if (sectorLat >= lat && sectorBottom <= lat &&
-                    sectorLon <= lon && sectorRight >= lon)
+                // The top and left edges are inclusive, the bottom and right ones are not: a
+                // point on a shared tile border is row or column 0 of the tile below or east.
+                if (sectorLat >= lat && sectorBottom < lat &&
+                    sectorLon <= lon && sectorRight > lon)
                 {
                     retVal = i;
                     break;
