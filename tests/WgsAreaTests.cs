@@ -31,6 +31,24 @@ namespace GliderTools.Tests
 		}
 
 		[Fact]
+		public void AnAreaAcrossThe180LineMeetsOnlyTheAreasItsLongitudesReach()
+		{
+			// 165 E to 160 W, 10 S to 20 S
+			WgsArea across = new WgsArea(3600000, 59400000, 7200000, -57600000);
+			WgsArea east = new WgsArea(1800000, -54000000, 9000000, -50400000);
+			WgsArea greenwich = new WgsArea(0, 2880000, 10800000, 3600000);
+			WgsArea inside = new WgsArea(1800000, 61200000, 9000000, 63000000);
+			foreach (WgsArea a in new WgsArea[] { east, greenwich })
+			{
+				Assert.False(across.AreaIntersect(a));
+				Assert.False(a.AreaIntersect(across));
+			}
+			// taller and narrower than the area: a cross with no corner inside the other
+			Assert.True(across.AreaIntersect(inside));
+			Assert.True(inside.AreaIntersect(across));
+		}
+
+		[Fact]
 		public void UnionAcrossThe180LineWidthAndCenter()
 		{
 			WgsArea box = Box();

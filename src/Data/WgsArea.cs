@@ -104,10 +104,10 @@ namespace SoaringDotNET.Data
 					// this area crossing the 180 line
 					if (a.LeftLon <= a.RightLon) {
 						// normal
-						if (a.LeftLon <= leftLon && a.RightLon >= rightLon && a.TopLat <= topLat && a.BottomLat >= bottomLat)
+						if (a.LeftLon <= rightLon && a.RightLon >= leftLon && a.TopLat <= topLat && a.BottomLat >= bottomLat)
 							inArea = true;
 						else if (a.TopLat <= topLat && a.BottomLat >= bottomLat) {
-							if (a.LeftLon >= leftLon && a.LeftLon <= rightLon || a.RightLon >= leftLon && a.RightLon <= rightLon)
+							if (a.LeftLon >= leftLon || a.LeftLon <= rightLon || a.RightLon >= leftLon || a.RightLon <= rightLon)
 								inArea = true;
 						}
 						else if (a.LeftLon <= rightLon || a.RightLon >= leftLon) {
