@@ -91,6 +91,15 @@ namespace GliderTools.Tests
 			Assert.Equal(2.5f, dc.radius);
 			Assert.Equal(-17640000, dc.latCenter);
 			Assert.Equal(-360000, dc.lonCenter);
+
+			// degrees and minutes without seconds
+			Assert.Equal(0, MessageBoxes.Dismiss(() => spaces = new SUAFileHandlerOpenAir().ReadFile(Reader(
+				"AC Q\nAN PLAIN\nDP 50:00 N 008:00 E\nDP 50:10 N 008:00 E\nV X=50:05 N 008:00 E\nDB 50:10 N 008:00 E, 50:00 N 008:00 E\n"))));
+			Airspace plain = (Airspace)Assert.Single(spaces);
+			Assert.Equal(2, plain.points.Count);
+			Assert.Equal(-18060000, Seg(plain, 0).latTo);
+			Assert.Equal(-18030000, Seg(plain, 1).latCenter);
+			Assert.Equal(2880000, Seg(plain, 1).lonCenter);
 		}
 
 		[Fact]
@@ -182,6 +191,11 @@ namespace GliderTools.Tests
 			Assert.Equal(AirspaceSegmentTypes.Circle, Seg(w, 0).type);
 			Assert.Equal(-18360000, Seg(w, 0).latCenter);
 			Assert.Equal(-360000, Seg(w, 0).lonCenter);
+
+			// lines handed in as they are: an include value in any case counts
+			ArrayList lines = new ArrayList(Tnp.Replace("INCLUDE=YES\nTITLE=WESTON", "Include=Yes\nTITLE=WESTON").Split('\n'));
+			spaces = new SUAFileHandlerTimNewport().ReadFile(lines, false, AirspaceClasses.C, false, SUATypes.Unknown, false);
+			Assert.Equal("WESTON", ((Airspace)spaces[1]).name);
 		}
 
 		[Fact]

@@ -216,14 +216,39 @@ namespace GliderTools.Tests
 		}
 
 		[Fact]
-		public void AFolderWithoutDafifFilesShowsTheMessage()
+		public void ASectorListedUnderTwoCodesOfTheCountryIsKeptOnce()
 		{
-			Assert.Equal(2, MessageBoxes.Dismiss(() =>
-				new AirspaceGenerator().GenDatabase(dir, AppContents.CountryFromDafif("GM"), new DateTime(2024, 3, 5), dir)));
+			WriteDafif(true, "GM");
+			Write("suas/suas_ctry.txt", "S1\tA\t1\tGM", "S1\tA\t2\tAU");
+			DafifCountry country = new DafifCountry();
+			country.code = "GM";
+			country.keys.Add("GM", null);
+			country.keys.Add("AU", null);
+			Assert.Equal(0, MessageBoxes.Dismiss(() => new AirspaceGenerator().GenDatabase(dir, country, new DateTime(2024, 3, 5), dir)));
+
 			string revision;
 			int count;
-			Assert.Empty(ReadSdn(Path.Combine(dir, "Germany.sdn"), out revision, out count));
-			Assert.Equal(0, count);
+			ArrayList records = ReadSdn(Path.Combine(dir, "Germany.sdn"), out revision, out count);
+			Assert.Equal(3, count);
+			Assert.Single(Find(records, "S1A").points);
+		}
+
+		[Fact]
+		public void AFailedReadShowsTheMessageAndKeepsTheOldDatabase()
+		{
+			string file = Path.Combine(dir, "Germany.sdn");
+			File.WriteAllText(file, "old");
+			// no DAFIF files at all
+			Assert.Equal(1, MessageBoxes.Dismiss(() => Assert.ThrowsAny<Exception>(() =>
+				new AirspaceGenerator().GenDatabase(dir, AppContents.CountryFromDafif("GM"), new DateTime(2024, 3, 5), dir))));
+			Assert.Equal("old", File.ReadAllText(file));
+
+			// the boundaries are read, the special-use areas are not
+			WriteDafif(true, "GM");
+			File.Delete(Path.Combine(dir, "suas/suas.txt"));
+			Assert.Equal(1, MessageBoxes.Dismiss(() => Assert.ThrowsAny<Exception>(() =>
+				new AirspaceGenerator().GenDatabase(dir, AppContents.CountryFromDafif("GM"), new DateTime(2024, 3, 5), dir))));
+			Assert.Equal("old", File.ReadAllText(file));
 		}
 	}
 }

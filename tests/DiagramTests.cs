@@ -81,6 +81,38 @@ namespace GliderTools.Tests
 		}
 
 		[Fact]
+		public void ACurveKeepsToItsOwnScaleAndItsSmoothedTailToItsLastFixes()
+		{
+			using (MainForm form = new MainForm())
+			{
+				form.Show();
+				// the barogram alone: the GPS height does not change its scale
+				string[] drawn = new string[2];
+				for (int k = 0; k < 2; k++)
+				{
+					Flight flight = NorthboundFlight(5);
+					for (int i = 0; i < flight.Count; i++)
+						flight[i].gnssAlt += k * 5000;
+					form.diagram.Switch(flight);
+					drawn[k] = Pixels(Draw(form.diagram));
+				}
+				Assert.Equal(drawn[0], drawn[1]);
+
+				// smoothed, the last segment averages the last fixes only, not the second one
+				form.diagram.SmoothFactor = 1;
+				for (int k = 0; k < 2; k++)
+				{
+					Flight flight = NorthboundFlight(5);
+					flight[1].pAlt = k == 0 ? 620 : 900;
+					form.diagram.Switch(flight);
+					Bitmap bmp = Draw(form.diagram);
+					drawn[k] = Pixels(bmp, bmp.Width * 4 / 5);
+				}
+				Assert.Equal(drawn[0], drawn[1]);
+			}
+		}
+
+		[Fact]
 		public void SpeedVarioAndRecordingTimeComeFromTheFixes()
 		{
 			Flight flight = NorthboundFlight(3);
@@ -112,10 +144,10 @@ namespace GliderTools.Tests
 			return bmp;
 		}
 
-		private static string Pixels(Bitmap bmp)
+		private static string Pixels(Bitmap bmp, int fromX = 0)
 		{
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
-			for (int x = 0; x < bmp.Width; x += 2)
+			for (int x = fromX; x < bmp.Width; x += 2)
 				for (int y = 0; y < bmp.Height; y += 2)
 					sb.Append(bmp.GetPixel(x, y).ToArgb());
 			return sb.ToString();

@@ -117,19 +117,27 @@ namespace GliderTools.Tests
 		}
 
 		[Fact]
-		public void ATaskFillingAllTenSlotsKeepsItsLanding()
+		public void ATaskFillingAllTenSlotsKeepsItsLandingAndOneFillingNoneReadsBackEmpty()
 		{
 			VolksloggerDatabase db = new VolksloggerDatabase();
 			Task task = new Task("Full");
 			for (int i = 0; i < 12; i++)
 				task.Add(new WayPoint(-i * 6000, i * 6000, "TP" + i));
 			db.tasks.Add(task);
+			// takeoff and landing alone leave every slot padding
+			Task empty = new Task("Empty");
+			empty.Add(new WayPoint(0, 0, "A"));
+			empty.Add(new WayPoint(0, 0, "B"));
+			db.tasks.Add(empty);
 
-			Task t = (Task)new VolksloggerDatabase(db.BuildDB()).tasks[0];
+			VolksloggerDatabase back = new VolksloggerDatabase(db.BuildDB());
+			Task t = (Task)back.tasks[0];
 			Assert.Equal(12, t.Count);
 			Assert.Equal("TP1", t[0].longName);
 			Assert.Equal("TP10", t[10].longName);
 			Assert.Equal("TP10", t[11].longName);
+			Assert.Equal("EMPTY", ((Task)back.tasks[1]).Name);
+			Assert.Equal(0, ((Task)back.tasks[1]).Count);
 		}
 
 		[Fact]

@@ -401,7 +401,7 @@ namespace SoaringDotNET.Controls
 							values = MovingAverage((double[])data[dataNames[i]], smoothFactor);
 
 						// find graphs together drawn and scale them together
-						if ((graphs & (Diagram.GraphTypes.Barogram | Diagram.GraphTypes.GPSHeight)) == graphs)
+						if (graphs == (Diagram.GraphTypes.Barogram | Diagram.GraphTypes.GPSHeight))
 						{
 							// only bergogram with gps height recalc range of graph
 							minMax = GetMinMax(types[i]==GraphTypes.Barogram ? (double[])data["GPS"] : (double[])data["Baro"]);
@@ -902,7 +902,7 @@ namespace SoaringDotNET.Controls
 				{
 					idx  = Math.Abs(j);
 					if (idx >= al)
-						idx = Math.Abs(al-idx-1);
+						idx = Math.Abs(al+al-idx-2);
 					x   += values[idx];
 				}
 				smoothValues[i] = x/dev;

@@ -9,6 +9,6 @@ namespace SoaringDotNET.Data
         public static double FEET2METER = 0.3048;
         public static double NAUTICMILES2METERS = 1852;
         public static double NAUTICMILES2KILOMETERS = 1.852;
-        public static double STATUTEMILES2METERS = 1610.31;
+        public static double STATUTEMILES2METERS = 1609.344;
     }
 }

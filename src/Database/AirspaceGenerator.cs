@@ -365,6 +365,7 @@ namespace SoaringDotNET.Database
                     "Error occured while reading airspace boundary\n\n"
                     + ex.Message + "\n\n" + ex.StackTrace, "Error",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
+                throw;
             }
         }
 
@@ -401,10 +402,10 @@ namespace SoaringDotNET.Database
                     while ((line = sr.ReadLine()) != null)
                     {
                         vals = line.Split('\t');
-                        if (country.keys.ContainsKey(vals[3]))
+                        // As in the boundary pass, a sector listed under several codes of the
+                        // country is kept only once.
+                        if (country.keys.ContainsKey(vals[3]) && !keys.ContainsKey(vals[0] + vals[1]))
                         {
-                            // Unlike the boundary pass, there is no duplicate check here, so a
-                            // repeated id and sector pair throws and the reading stops.
                             keys.Add(vals[0] + vals[1], null);
                         }
                     }
@@ -585,6 +586,7 @@ namespace SoaringDotNET.Database
                     "Error occured while reading airspace\n\n"
                     + ex.Message + "\n\n" + ex.StackTrace, "Error",
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
+                throw;
             }
         }
 

@@ -120,11 +120,14 @@ namespace SoaringDotNET.Database
                         "Input lower lon less than or equal to upper lon");
 
                 // Corners are looked up individually so the spanned tiles can be told apart by
-                // index difference. FindDEMSector returns -1 for a point outside every tile.
+                // index difference. FindDEMSector returns -1 for a point outside every tile, and
+                // such a box is refused.
                 topLatIndex = FindDEMSector(topLat, leftLon);
                 bottomLatIndex = FindDEMSector(bottomLat, rightLon);
                 topRIndex = FindDEMSector(topLat, rightLon);
                 bottomLIndex = FindDEMSector(bottomLat, leftLon);
+                if (topLatIndex == -1 || bottomLatIndex == -1)
+                    throw new Exception("Requested area is outside the DEM files!");
 
                 sectorNames[0]=DEMNames[topLatIndex];
                 sectors[0] = new BinaryReader(new FileStream(inputPath + "\\" + sectorNames[0], 

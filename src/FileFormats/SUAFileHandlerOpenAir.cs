@@ -61,9 +61,11 @@ namespace SoaringDotNET.FileFormats
                     case AirspaceTypes.Soaring:
                         type = "W";
                         break;
+                    case AirspaceTypes.TMZ:
+                        type = "TMZ";
+                        break;
                     case AirspaceTypes.Military:
                     case AirspaceTypes.Alert:
-                    case AirspaceTypes.TMZ:
                     case AirspaceTypes.GliderProhibited:
                     case AirspaceTypes.MilitaryAerodromeTraffic:
                         type = "GP";
@@ -144,10 +146,10 @@ namespace SoaringDotNET.FileFormats
             @"(?:(?<first>^AL)[ \t,]+(?<second>.+))|" +
             @"(?:(?<first>^AH)[ \t,]+(?<second>.+))|" +
             @"(?:(?<first>^V)[ \t]+(?<var>D)[ \t]*=[ \t]*(?<second>\+|-))|" +
-            @"(?:(?<first>^V)[ \t]+(?<var>X)[ \t]*=[ \t]*(?<lat>[0-9]{1,2}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)[ \t]*[N|S])[ \t]+(?<lon>[0-9]{1,3}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)[ \t]*[W|E]))|" +
-            @"(?:(?<first>^DP)[ \t]+(?<lat>[0-9]{1,2}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)[ \t]*[N|S])[ \t]+(?<lon>[0-9]{1,3}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)[ \t]*[W|E]))|" +
+            @"(?:(?<first>^V)[ \t]+(?<var>X)[ \t]*=[ \t]*(?<lat>[0-9]{1,2}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)?[ \t]*[N|S])[ \t]+(?<lon>[0-9]{1,3}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)?[ \t]*[W|E]))|" +
+            @"(?:(?<first>^DP)[ \t]+(?<lat>[0-9]{1,2}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)?[ \t]*[N|S])[ \t]+(?<lon>[0-9]{1,3}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)?[ \t]*[W|E]))|" +
             @"(?:(?<first>^DA)[ \t]+(?<radius>[0-9\.]+)[, \t]+(?<from>[0-9]+)[, \t]+(?<to>[0-9]+))|" +
-            @"(?:(?<first>^DB)[ \t]+(?<latFrom>[0-9]{1,2}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)[ \t]*[N|S])[ \t]+(?<lonFrom>[0-9]{1,3}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)[ \t]*[W|E])[, \t]+(?<latTo>[0-9]{1,2}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)[ \t]*[N|S])[ \t]+(?<lonTo>[0-9]{1,3}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)[ \t]*[W|E]))|" +
+            @"(?:(?<first>^DB)[ \t]+(?<latFrom>[0-9]{1,2}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)?[ \t]*[N|S])[ \t]+(?<lonFrom>[0-9]{1,3}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)?[ \t]*[W|E])[, \t]+(?<latTo>[0-9]{1,2}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)?[ \t]*[N|S])[ \t]+(?<lonTo>[0-9]{1,3}:[0-9]{1,2}(?::[0-9]{1,2}(?:\.[0-9]+)?|\.[0-9]+)?[ \t]*[W|E]))|" +
             @"(?:(?<first>^DC)[ \t]+(?<radius>[0-9\.]+))"
             , RegexOptions.IgnoreCase);
 
@@ -251,7 +253,7 @@ namespace SoaringDotNET.FileFormats
                                 space.upperBound = ParseAltitude(g["second"].Value);
                                 break;
                             case "V":
-                                if (g["var"].Value == "D")
+                                if (g["var"].Value.ToUpper() == "D")
                                     //variable direction definition
                                     prevType = (g["second"].Value == "+") ? AirspaceSegmentTypes.ArcClock : AirspaceSegmentTypes.ArcCounterClock;
                                 else

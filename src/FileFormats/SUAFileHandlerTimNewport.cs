@@ -280,10 +280,9 @@ namespace SoaringDotNET.FileFormats
 
                         if (tCommand == "INCLUDE")
                         {
-                            // The comparison is case-sensitive even though the regex ignores case,
-                            // so "include=yes" counts as exclude. Everything until the next
-                            // INCLUDE line is skipped.
-                            include = gc["second"].Value == "YES";
+                            // The value counts in any case, as the regex ignores case. After
+                            // INCLUDE=NO everything until the next INCLUDE line is skipped.
+                            include = gc["second"].Value.ToUpper() == "YES";
                             continue;
                         }
 

@@ -101,7 +101,7 @@ namespace SoaringDotNET.Optimization
 			{
 				//  check if legal
 				if (FAIResult.p1 > FAIResult.p2 || FAIResult.p1 > FAIResult.p3 ||
-					bestFAI.p2 > FAIResult.p3)
+					FAIResult.p2 > FAIResult.p3)
 				{
 					MessageBox.Show("No valid or finished FAI triangle found!", 
 						"Inforamtion", MessageBoxButtons.OK, 

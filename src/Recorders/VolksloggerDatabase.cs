@@ -619,7 +619,7 @@ namespace SoaringDotNET.Recorders
 				wp = i<10 ? this.GetWP((int)pos,dbBlock) : null;
 				// Stops at the first slot whose name does not start with a letter or digit, such
 				// as 0xFF padding, or after the tenth slot. The first point is added twice as
-				// takeoff and the last as landing; a task with no valid slot would index t[-1].
+				// takeoff and the last as landing; a task with no valid slot stays empty.
 				if(wp!=null && Char.IsLetterOrDigit(wp.longName[0]))
 				{
 					if(t.Count==0) t.Add(wp); // Add takeoff OZ for first WP
@@ -628,7 +628,7 @@ namespace SoaringDotNET.Recorders
 				}
 				else
 				{
-					t.Add(t[t.Count-1]); // Add landing OZ for last WP
+					if(t.Count>0) t.Add(t[t.Count-1]); // Add landing OZ for last WP
 					break;
 				}
 			}
