@@ -112,8 +112,14 @@ namespace SoaringDotNET.Controls
 			Pen[] pens = { baroPen, gpsPen, varioPen, speedPen, enginePen };
 			Pen  pen;
 
-			// create a new graphics object and bitmap for double buffering
-			this.graphicsBmp = new Bitmap(Width, Height, this.CreateGraphics());
+			// create a new graphics object and bitmap for double buffering, releasing the old ones
+			if (this.bmpGraphics != null)
+			{
+				this.bmpGraphics.Dispose();
+				this.graphicsBmp.Dispose();
+			}
+			using (Graphics screen = this.CreateGraphics())
+				this.graphicsBmp = new Bitmap(Width, Height, screen);
 			this.bmpGraphics = Graphics.FromImage(graphicsBmp);
 			this.bmpGraphics.Clear(BackColor);
 
@@ -508,7 +514,12 @@ namespace SoaringDotNET.Controls
 			// draw image
 			g.DrawImage(this.graphicsBmp, 0, 0);
 
-			// create a new background brush with the image
+			// create a new background brush with the image, releasing the old brush and pen
+			if (this.graphicsBrush != null)
+			{
+				this.graphicsPen.Dispose();
+				this.graphicsBrush.Dispose();
+			}
 			this.graphicsBrush = new TextureBrush(graphicsBmp);
 			this.graphicsPen   = new Pen(this.graphicsBrush, 1f);
 
@@ -536,21 +547,24 @@ namespace SoaringDotNET.Controls
 			if (currentFlight != null)
 				this.data = GetFlightData();
 			oldIdx = 0;
-			RedrawDiagram(this.CreateGraphics());
+			using (Graphics g = this.CreateGraphics())
+				RedrawDiagram(g);
 		}
 
 		public void OnZoomIn()
 		{	
 			int width  = this.Width / 2;
 			this.Width += width;
-			RedrawDiagram(this.CreateGraphics());
+			using (Graphics g = this.CreateGraphics())
+				RedrawDiagram(g);
 		}
 
 		public void OnZoomOut()
 		{
 			// Never shrinks below the width of the parent.
 			this.Width = Math.Max(this.Parent.Width, this.Width - this.Width / 4);
-			RedrawDiagram(this.CreateGraphics());
+			using (Graphics g = this.CreateGraphics())
+				RedrawDiagram(g);
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
@@ -751,7 +765,8 @@ namespace SoaringDotNET.Controls
 			else
 				this.graphs |= Diagram.GraphTypes.Barogram;
 
-			RedrawDiagram(this.CreateGraphics());
+			using (Graphics g = this.CreateGraphics())
+				RedrawDiagram(g);
 		}
 
 		private void OnGpsClicked(object sender, EventArgs e)
@@ -761,7 +776,8 @@ namespace SoaringDotNET.Controls
 			else
 				this.graphs |= Diagram.GraphTypes.GPSHeight;
 
-			RedrawDiagram(this.CreateGraphics());
+			using (Graphics g = this.CreateGraphics())
+				RedrawDiagram(g);
 		}
 
 		private void OnVarioClicked(object sender, EventArgs e)
@@ -771,7 +787,8 @@ namespace SoaringDotNET.Controls
 			else
 				this.graphs |= Diagram.GraphTypes.Vario;
 
-			RedrawDiagram(this.CreateGraphics());
+			using (Graphics g = this.CreateGraphics())
+				RedrawDiagram(g);
 		}
 
 		private void OnSpeedClicked(object sender, EventArgs e)
@@ -781,7 +798,8 @@ namespace SoaringDotNET.Controls
 			else
 				this.graphs |= Diagram.GraphTypes.Speed;
 
-			RedrawDiagram(this.CreateGraphics());
+			using (Graphics g = this.CreateGraphics())
+				RedrawDiagram(g);
 		}
 
 		private void OnEngineClicked(object sender, EventArgs e)
@@ -792,7 +810,8 @@ namespace SoaringDotNET.Controls
 				this.graphs |= Diagram.GraphTypes.Engine;
 
 	
-			RedrawDiagram(this.CreateGraphics());
+			using (Graphics g = this.CreateGraphics())
+				RedrawDiagram(g);
 		}
 
 		private void OnStartMarkerClicked(object sender, EventArgs e)
@@ -925,6 +944,7 @@ namespace SoaringDotNET.Controls
 
 			Graphics g = this.CreateGraphics();
 			g.DrawLine(erase ? graphicsPen : markerPen, x1, 20, x1, graphY);
+			g.Dispose();
 		}
 
 		private void DrawFlightMarkers(bool erase)
@@ -966,7 +986,9 @@ namespace SoaringDotNET.Controls
 				{
 					SolidBrush brush = new SolidBrush(Color.FromArgb(30, Color.DarkMagenta));
 					g.FillRectangle(erase ? graphicsBrush : brush, x1, graphY+2, x2-x1+1, 10);
+					brush.Dispose();
 				}
+				g.Dispose();
 			}
 		}
 
@@ -978,7 +1000,8 @@ namespace SoaringDotNET.Controls
 				// Negative values are clamped to 0, and 0 turns smoothing off.
 				if (value < 0) value = 0;
 				smoothFactor = value;
-				RedrawDiagram(this.CreateGraphics());
+				using (Graphics g = this.CreateGraphics())
+					RedrawDiagram(g);
 			}
 		}
 
