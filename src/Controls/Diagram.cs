@@ -44,7 +44,7 @@ namespace SoaringDotNET.Controls
 		private Pen dashPen;
 		private Hashtable data;
 		private int graphHeight;
-		private int graphWidht;
+		private int graphWidth;
 		private int graphX;
 		private int graphY;
 		private System.Drawing.Pen baroPen = System.Drawing.Pens.Blue;
@@ -161,7 +161,7 @@ namespace SoaringDotNET.Controls
 
 				// calculate new width, height and start, if needed
 				graphHeight = Height - 90;
-				graphWidht  = Width - 20; 
+				graphWidth  = Width - 20; 
 				graphY      = Height - 70;
 
 				//
@@ -193,7 +193,7 @@ namespace SoaringDotNET.Controls
 							minMax = GetMinMax(values);
 							min    = ((double)minMax["Min"]);
 							max    = ((double)minMax["Max"]);
-							range  = (double)max - (double)min;
+							range  = max - min;
 							// the range is low, so we set a better interval
 							if (range < 200)
 								length = 10;
@@ -207,7 +207,7 @@ namespace SoaringDotNET.Controls
 							minMax = GetMinMax(values);
 							min    = ((double)minMax["Min"]);
 							max    = ((double)minMax["Max"]);
-							range  = (double)max - (double)min;
+							range  = max - min;
 							// the range is low, so we set a better interval
 							if (range < 2000)
 								length = 100;
@@ -235,7 +235,7 @@ namespace SoaringDotNET.Controls
 							minMax = GetMinMax(values);
 							min   = ((double)minMax["Min"]);
 							max   = ((double)minMax["Max"]);
-							range = (double)max - (double)min;
+							range = max - min;
 							// the range is low, so we set a better interval
 							if (range < 3)
 								length = 0.1;
@@ -276,7 +276,7 @@ namespace SoaringDotNET.Controls
 					// Move the plot area right by the wider of the two scale labels plus 10
 					// pixels.
 					graphX   = (int)Math.Ceiling(textSize.Width)+10;
-					graphWidht  -= graphX;
+					graphWidth  -= graphX;
 				}
 				//
 				// recalc graph to display barogram height and gpsheight together if both are given
@@ -317,7 +317,7 @@ namespace SoaringDotNET.Controls
 					text     = String.Format("{0}",max);
 					textSize.Width = Math.Max(textSize.Width, bmpGraphics.MeasureString(text, font).Width);
 					graphX   = (int)Math.Ceiling(textSize.Width)+10;
-					graphWidht  -= graphX;
+					graphWidth  -= graphX;
 				}
 				else
 				{
@@ -330,7 +330,7 @@ namespace SoaringDotNET.Controls
 				}
 							
 				// draw axis
-				bmpGraphics.DrawLine(Pens.Black, graphX, graphY, graphX+graphWidht, graphY);
+				bmpGraphics.DrawLine(Pens.Black, graphX, graphY, graphX+graphWidth, graphY);
 				bmpGraphics.DrawLine(Pens.Black, graphX, graphY, graphX, 20);
 				range = max - min;
 
@@ -345,9 +345,9 @@ namespace SoaringDotNET.Controls
 				
 						// Map value j to pixels: min sits on the axis at graphY and max sits
 						// graphHeight above it.
-						y1 = (int)((double)graphY - ((double)j-min) * graphHeight / range);
+						y1 = (int)(graphY - (j-min) * graphHeight / range);
 						bmpGraphics.DrawLine(Pens.Black, graphX-5, y1, graphX, y1);
-						bmpGraphics.DrawLine(dashPen, graphX, y1, graphX+graphWidht, y1);
+						bmpGraphics.DrawLine(dashPen, graphX, y1, graphX+graphWidth, y1);
 						textSize = bmpGraphics.MeasureString(text, font);
 						bmpGraphics.DrawString(text, font, Brushes.Black, graphX-7-textSize.Width, y1-textSize.Height/2);
 					}
@@ -359,7 +359,7 @@ namespace SoaringDotNET.Controls
 				// compute start and stop of flight              
 				int start = currentFlight[0].fixTime;
 				// The time axis spans from the first fix to the last. Pixel x is graphX + (t -
-				// start) * graphWidht / RecordingTime, using integer arithmetic.
+				// start) * graphWidth / RecordingTime, using integer arithmetic.
 				int stop  = currentFlight[currentFlight.Count-1].fixTime;
 				int time  = currentFlight.RecordingTime;
 				
@@ -380,7 +380,7 @@ namespace SoaringDotNET.Controls
 				{
 					text     = Time.ToTimeString(i);
 					textSize = bmpGraphics.MeasureString(text, font);
-					x1 = graphX+(i-start)*graphWidht/time;
+					x1 = graphX+(i-start)*graphWidth/time;
 					bmpGraphics.DrawLine(Pens.Black, x1, graphY, x1, graphY+5);
 					bmpGraphics.DrawLine(dashPen, x1, graphY, x1, 20);
 					bmpGraphics.DrawString(text, font, Brushes.Black, x1-textSize.Width/2, graphY+10);
@@ -472,14 +472,14 @@ namespace SoaringDotNET.Controls
 						pen = pens[i];
 						if (values.Length>0)
 						{
-							x1 = graphX+(currentFlight[0].fixTime-start)*graphWidht/time;
-							y1 = (int)((double)graphY - ((double)values[0]-min) * graphHeight / length);
+							x1 = graphX+(currentFlight[0].fixTime-start)*graphWidth/time;
+							y1 = (int)(graphY - (values[0]-min) * graphHeight / length);
 							// Consecutive points are joined by lines. Each segment runs from index
 							// j to j+1 and the loop stops at the next-to-last j.
 							for(int j=0; j<values.Length-1; j+=1)
 							{
-								x2 = graphX+(currentFlight[j+1].fixTime-start)*graphWidht/time;
-								y2 = (int)((double)graphY - ((double)values[j+1]-min) * graphHeight / length);
+								x2 = graphX+(currentFlight[j+1].fixTime-start)*graphWidth/time;
+								y2 = (int)(graphY - (values[j+1]-min) * graphHeight / length);
 								bmpGraphics.DrawLine(pen, x1, y1, x2, y2);
 								x1 = x2;
 								y1 = y2;
@@ -494,7 +494,7 @@ namespace SoaringDotNET.Controls
 					// A negative reach time marks a turnpoint that was not reached, so it gets no
 					// line.
 					if (wayPoint.reachPoint.fixTime < 0) continue;
-					x1 = graphX+(wayPoint.reachPoint.fixTime-start)*graphWidht/time;
+					x1 = graphX+(wayPoint.reachPoint.fixTime-start)*graphWidth/time;
 					text = wayPoint.longName;
 					textSize = bmpGraphics.MeasureString(text, font);
 					bmpGraphics.DrawLine(turnPointPen, x1, graphY, x1, 20);
@@ -553,8 +553,7 @@ namespace SoaringDotNET.Controls
 
 		public void OnZoomIn()
 		{	
-			int width  = this.Width / 2;
-			this.Width += width;
+			this.Width += this.Width / 2;
 			using (Graphics g = this.CreateGraphics())
 				RedrawDiagram(g);
 		}
@@ -610,10 +609,10 @@ namespace SoaringDotNET.Controls
 				DrawMarker(true);
 				oldIdx = idx;
 				DrawMarker(false);
-				FlightPoint fp1 = (FlightPoint)currentFlight[idx];
+				FlightPoint fp1 = currentFlight[idx];
 				// The last point is paired with itself, because speed and vario need a following
 				// point.
-				FlightPoint fp2 = (FlightPoint)currentFlight[idx<currentFlight.Count-1 ? idx+1 : idx];
+				FlightPoint fp2 = currentFlight[idx<currentFlight.Count-1 ? idx+1 : idx];
 				AppContents.application.UpdatePosInfo(fp1.Latitude, fp1.Longitude, fp1.fixTime, fp1.Elevation, fp1.speedKMH(fp2), fp1.varioMPS(fp2));
 			}
 		}
@@ -859,8 +858,8 @@ namespace SoaringDotNET.Controls
 
 			for(int i=0; i<cnt; i++)
 			{
-				FlightPoint fp1 = (FlightPoint)currentFlight[i];
-				FlightPoint fp2 = (FlightPoint)currentFlight[i < end ? i+1 : i];
+				FlightPoint fp1 = currentFlight[i];
+				FlightPoint fp2 = currentFlight[i < end ? i+1 : i];
 				baroValues[i]   = fp1.pAlt;
 				gpsValues[i]    = fp1.gnssAlt;
 				varioValues[i]  = fp1.varioMPS(fp2);
@@ -934,9 +933,9 @@ namespace SoaringDotNET.Controls
 			// -1 means no flight has been drawn yet.
 			if (oldIdx == -1) return;
 
-			int x1 = graphX+(currentFlight[oldIdx].fixTime - currentFlight[0].fixTime)*graphWidht/currentFlight.RecordingTime;
-			int x2 = currentFlight.Start != -1 ? graphX+(currentFlight[currentFlight.Start].fixTime - currentFlight[0].fixTime)*graphWidht/currentFlight.RecordingTime : -1;
-			int x3 = currentFlight.Stop  != -1 ? graphX+(currentFlight[currentFlight.Stop].fixTime  - currentFlight[0].fixTime)*graphWidht/currentFlight.RecordingTime : -1;
+			int x1 = graphX+(currentFlight[oldIdx].fixTime - currentFlight[0].fixTime)*graphWidth/currentFlight.RecordingTime;
+			int x2 = currentFlight.Start != -1 ? graphX+(currentFlight[currentFlight.Start].fixTime - currentFlight[0].fixTime)*graphWidth/currentFlight.RecordingTime : -1;
+			int x3 = currentFlight.Stop  != -1 ? graphX+(currentFlight[currentFlight.Stop].fixTime  - currentFlight[0].fixTime)*graphWidth/currentFlight.RecordingTime : -1;
 			
 			// The cursor is not drawn over a start or stop line, so erasing the cursor cannot wipe
 			// out that line.
@@ -959,7 +958,7 @@ namespace SoaringDotNET.Controls
 				// start marker
 				if (currentFlight.Start != -1)
 				{
-					x1 = graphX+(currentFlight[currentFlight.Start].fixTime - currentFlight[0].fixTime)*graphWidht/currentFlight.RecordingTime;
+					x1 = graphX+(currentFlight[currentFlight.Start].fixTime - currentFlight[0].fixTime)*graphWidth/currentFlight.RecordingTime;
 					g.DrawLine(erase ? graphicsPen : markerPen, x1, 20, x1, graphY);
 					points[0].X = x1;   points[0].Y = 17;
 					points[1].X = x1-4; points[1].Y = 11;
@@ -971,7 +970,7 @@ namespace SoaringDotNET.Controls
 				// stop marker
 				if (currentFlight.Stop != -1)
 				{
-					x2 = graphX+(currentFlight[currentFlight.Stop].fixTime - currentFlight[0].fixTime)*graphWidht/currentFlight.RecordingTime;
+					x2 = graphX+(currentFlight[currentFlight.Stop].fixTime - currentFlight[0].fixTime)*graphWidth/currentFlight.RecordingTime;
 					g.DrawLine(erase ? graphicsPen : markerPen, x2, 20, x2, graphY);
 					points[0].X = x2;   points[0].Y = 17;
 					points[1].X = x2-4; points[1].Y = 11;
