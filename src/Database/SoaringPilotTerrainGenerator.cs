@@ -30,7 +30,7 @@ namespace SoaringDotNET.Database
         /// One sample step in degrees, which is 30 arc-seconds. A 40-degree tile is therefore 4800
         /// samples wide and a 50-degree tile 6000 rows tall.
         /// </summary>
-        private const double GCONST = 1.0 / 120;
+        private const double SampleStep = 1.0 / 120;
         /// <summary>
         /// Size of record 0, which holds two floats (top lat, left lon) and two ushorts (rows,
         /// columns).
@@ -74,8 +74,8 @@ namespace SoaringDotNET.Database
         {
             // Integer division rounds down to whole kilobytes. For example, a 1 x 1 degree box
             // gives 121 x 121 samples x 2 bytes = 29282 bytes, which returns 28.
-            int imgYSize = (int)(Math.Abs(topLat - bottomLat) / GCONST) + 1;
-            int imgXSize = (int)(Math.Abs(leftLon - rightLon) / GCONST) + 1;
+            int imgYSize = (int)(Math.Abs(topLat - bottomLat) / SampleStep) + 1;
+            int imgXSize = (int)(Math.Abs(leftLon - rightLon) / SampleStep) + 1;
 
             int size = imgXSize * imgYSize * 16 / 8 / 1024;
             return size;
@@ -87,12 +87,12 @@ namespace SoaringDotNET.Database
                             double rightLon)
         {
             SectorRegions region=SectorRegions.OneSector;
-            int topLatIndex, bottomLatIndex, topRIndex, bottomLIndex;
+            int topLeftIndex, bottomRightIndex, topRightIndex, bottomLeftIndex;
             double TopSectorLat = 0, LeftSectorLon = 0;
             double sectorBottom = 0, sectorRight = 0;
             ushort imgYSize, imgXSize,imgOrigYSize;
             short  yStartOffsetInFile=0, xStartOffsetInFile=0;       
-            int tge;
+            int row;
             int yStartFile, yBufStart;
             int xStartFile, xBufStart, xFileIter, xBufIter;
             System.IO.BinaryReader[] sectors = new System.IO.BinaryReader[4];
@@ -122,43 +122,43 @@ namespace SoaringDotNET.Database
                 // Corners are looked up individually so the spanned tiles can be told apart by
                 // index difference. FindDEMSector returns -1 for a point outside every tile, and
                 // such a box is refused.
-                topLatIndex = FindDEMSector(topLat, leftLon);
-                bottomLatIndex = FindDEMSector(bottomLat, rightLon);
-                topRIndex = FindDEMSector(topLat, rightLon);
-                bottomLIndex = FindDEMSector(bottomLat, leftLon);
-                if (topLatIndex == -1 || bottomLatIndex == -1)
+                topLeftIndex = FindDEMSector(topLat, leftLon);
+                bottomRightIndex = FindDEMSector(bottomLat, rightLon);
+                topRightIndex = FindDEMSector(topLat, rightLon);
+                bottomLeftIndex = FindDEMSector(bottomLat, leftLon);
+                if (topLeftIndex == -1 || bottomRightIndex == -1)
                     throw new Exception("Requested area is outside the DEM files!");
 
-                sectorNames[0]=DEMNames[topLatIndex];
+                sectorNames[0]=DEMNames[topLeftIndex];
                 sectors[0] = new BinaryReader(new FileStream(inputPath + "\\" + sectorNames[0], 
                     FileMode.Open,FileAccess.Read));
 
                 // A difference of 1 means the box crosses into the tile to the east, 9 the tile
                 // below, and 10 all four neighbours. Any other value spans more than two tiles in
                 // some direction.
-                switch (bottomLatIndex - topLatIndex)
+                switch (bottomRightIndex - topLeftIndex)
                 {
                     case 0:
                         region = SectorRegions.OneSector;
                         break;
                     case 1:
                         region = SectorRegions.TwoSectorsHorizontal;
-                        sectorNames[1] = DEMNames[bottomLatIndex];
+                        sectorNames[1] = DEMNames[bottomRightIndex];
                         sectors[1] = new BinaryReader(new FileStream(inputPath + "\\" + sectorNames[1],
                             FileMode.Open, FileAccess.Read));
                         break;
                     
                     case 9:
                         region = SectorRegions.TwoSectorsVertial;
-                        sectorNames[1] = DEMNames[bottomLatIndex];
+                        sectorNames[1] = DEMNames[bottomRightIndex];
                         sectors[1] = new BinaryReader(new FileStream(inputPath + "\\" + sectorNames[1],
                             FileMode.Open, FileAccess.Read));
                         break;
                     case 10:
                         region = SectorRegions.FourSectors;
-                        sectorNames[1] = DEMNames[topRIndex];
-                        sectorNames[2] = DEMNames[bottomLIndex];
-                        sectorNames[3] = DEMNames[bottomLatIndex];
+                        sectorNames[1] = DEMNames[topRightIndex];
+                        sectorNames[2] = DEMNames[bottomLeftIndex];
+                        sectorNames[3] = DEMNames[bottomRightIndex];
                         sectors[1] = new BinaryReader(new FileStream(inputPath + "\\" + sectorNames[1],
                             FileMode.Open, FileAccess.Read));
                         sectors[2] = new BinaryReader(new FileStream(inputPath + "\\" + sectorNames[2],
@@ -172,7 +172,7 @@ namespace SoaringDotNET.Database
 
                            
                 // Caclulate bounding box of top left sector
-                GetLatLonFormFileName(sectorNames[0], out TopSectorLat, out LeftSectorLon);
+                GetLatLonFromFileName(sectorNames[0], out TopSectorLat, out LeftSectorLon);
 
                 // The bottom and right edges of the spanned tiles follow from the 50 x 40 degree
                 // tile size.
@@ -199,10 +199,10 @@ namespace SoaringDotNET.Database
 
                 // These are the rows and columns to skip from the tile's top-left corner. For
                 // example, topLat 49 in a tile starting at 90 skips 41 x 120 = 4920 rows.
-                yStartOffsetInFile = (short)Math.Abs((TopSectorLat - topLat) / GCONST);
-                xStartOffsetInFile = (short)Math.Abs((LeftSectorLon - leftLon) / GCONST);
+                yStartOffsetInFile = (short)Math.Abs((TopSectorLat - topLat) / SampleStep);
+                xStartOffsetInFile = (short)Math.Abs((LeftSectorLon - leftLon) / SampleStep);
 
-                imgYSize = (ushort)(Math.Abs((TopSectorLat - bottomLat) / GCONST)-yStartOffsetInFile+1);
+                imgYSize = (ushort)(Math.Abs((TopSectorLat - bottomLat) / SampleStep)-yStartOffsetInFile+1);
                 // The extra record is the terrain header record ahead of the height rows.
                 imgOrigYSize = (ushort)(imgYSize + 1);
 
@@ -217,23 +217,23 @@ namespace SoaringDotNET.Database
 
                 pdbout.WriteHeader();
 
-                imgXSize = (ushort)(Math.Abs((LeftSectorLon - rightLon) / GCONST) - xStartOffsetInFile + 1);
+                imgXSize = (ushort)(Math.Abs((LeftSectorLon - rightLon) / SampleStep) - xStartOffsetInFile + 1);
 
 
                 int lineSize = imgXSize*2;
                 // The first record begins after the 78-byte database header, 8 bytes per record
                 // entry and the 2 pad bytes written below.
                 int fileOffset = 78+imgOrigYSize*8+2;
-                for (tge = 0; tge < imgOrigYSize; tge++)
+                for (row = 0; row < imgOrigYSize; row++)
                 {
                     // Each entry is a 4-byte data offset followed by a 4-byte value holding the
                     // record index.
                     pdbout.Write(fileOffset);
-                    pdbout.Write(tge);
+                    pdbout.Write(row);
 
                     // Record 0 is only the 12-byte header. Every later record is one output row of
                     // imgXSize heights.
-                    if (tge == 0)
+                    if (row == 0)
                         fileOffset += TerHeaderLen;
                     else
                         fileOffset += lineSize;
@@ -261,8 +261,8 @@ namespace SoaringDotNET.Database
                 {
                     // This is the number of output rows still inside the top tile: 6000 rows minus
                     // the rows already skipped. Below that, rows come from the lower tile(s).
-                    yStartFile = (short)(Math.Abs((TopSectorLat - sectorBottom) / 2 / GCONST) - yStartOffsetInFile);
-                    yBufStart = (short)(Math.Abs((TopSectorLat - 50.0-bottomLat)/GCONST) + 1);
+                    yStartFile = (short)(Math.Abs((TopSectorLat - sectorBottom) / 2 / SampleStep) - yStartOffsetInFile);
+                    yBufStart = (short)(Math.Abs((TopSectorLat - 50.0-bottomLat)/SampleStep) + 1);
                 }
                 else
                 {
@@ -277,8 +277,8 @@ namespace SoaringDotNET.Database
                 {
                     // This is the number of output columns still inside the left tile: 4800 minus
                     // the skipped columns. The rest come from the right tile.
-                    xStartFile = (short)(Math.Abs((LeftSectorLon - sectorRight) / 2 / GCONST) - xStartOffsetInFile);
-                    xBufStart = (short)(Math.Abs((rightLon - (LeftSectorLon + 40.0)) / GCONST) + 1);
+                    xStartFile = (short)(Math.Abs((LeftSectorLon - sectorRight) / 2 / SampleStep) - xStartOffsetInFile);
+                    xBufStart = (short)(Math.Abs((rightLon - (LeftSectorLon + 40.0)) / SampleStep) + 1);
                 }
                 else
                 {
@@ -286,7 +286,7 @@ namespace SoaringDotNET.Database
                     xBufStart = 0;
                 }
 
-                for (tge = 0; tge < imgYSize; tge++)
+                for (row = 0; row < imgYSize; row++)
                 {
                     if (yStartFile > 0)
                     {
@@ -357,7 +357,7 @@ namespace SoaringDotNET.Database
 
             for (i = 0; i < DEMNames.Length; i++)
             {
-                GetLatLonFormFileName(DEMNames[i], out sectorLat, out sectorLon);
+                GetLatLonFromFileName(DEMNames[i], out sectorLat, out sectorLon);
                 sectorBottom=sectorLat-50;
                 sectorRight=sectorLon + 40;
 
@@ -374,7 +374,7 @@ namespace SoaringDotNET.Database
             return retVal;
         }
 
-        void GetLatLonFormFileName(string fName,out double lat,out double lon)
+        void GetLatLonFromFileName(string fName,out double lat,out double lon)
         {
             // Names take the form like W020N40.DEM: hemisphere letter, three-digit longitude,
             // hemisphere letter, two-digit latitude. These values give the tile's top-left corner.
