@@ -69,14 +69,14 @@ namespace SoaringDotNET.FileFormats
         public static SUAFileFormat DetectSUAFileFormat(String file)
         {
             SUAFileFormat fileType = SUAFileFormat.Unknown;
-            StreamReader rflStream = null;
+            StreamReader reader = null;
             String line;
             char[] filter = new char[] { '*', '"' };
 
             try
             {
-                rflStream = new StreamReader(file);
-                while ((line = rflStream.ReadLine()) != null)
+                reader = new StreamReader(file);
+                while ((line = reader.ReadLine()) != null)
                 {
                     // Any line containing '*' or '"' anywhere is skipped, not just lines that
                     // start with them.
@@ -98,9 +98,9 @@ namespace SoaringDotNET.FileFormats
             }
             finally
             {
-                if (rflStream != null)
+                if (reader != null)
                 {
-                    rflStream.Close();
+                    reader.Close();
                 }
             }
 

@@ -241,9 +241,9 @@ namespace SoaringDotNET.FileFormats
             string radio = "";
             AirspaceClasses tAspClass = AirspaceClasses.Unknown;
             AirspaceTypes tAspType = AirspaceTypes.Unknown;
-            // Despite the name, this is set by POINT, arc and CIRCLE lines. It marks that the
-            // current airspace has geometry and may be emitted.
-            bool firstExplicitType = false;
+            // Set by POINT, arc and CIRCLE lines: the current airspace has geometry and may be
+            // emitted.
+            bool hasGeometry = false;
             // Once any CLASS line is seen, this stays true for the rest of the file. After that, a
             // plain TYPE no longer resets the class to Unknown, so an earlier explicit class
             // carries over to later airspaces.
@@ -295,10 +295,10 @@ namespace SoaringDotNET.FileFormats
 
                         if (tCommand == "TITLE")
                         {
-                            // The airspace is closed only when it already has a name and geometry
-                            // (firstExplicitType). A second TITLE with no geometry between simply
+                            // The airspace is closed only when it already has a name and geometry.
+                            // A second TITLE with no geometry between simply
                             // renames the same airspace.
-                            if (a.name.Length > 0 && firstExplicitType)
+                            if (a.name.Length > 0 && hasGeometry)
                             {
                                  CheckImportOptions(a, useMichaelMeier, defaultClass,
                                     overwriteClass, defaultType, overwriteType);
@@ -306,7 +306,7 @@ namespace SoaringDotNET.FileFormats
                                 ret.Add(a);
 
 
-                                firstExplicitType = false;
+                                hasGeometry = false;
 
                                 a = new Airspace();
                                 seg = null;
@@ -326,7 +326,7 @@ namespace SoaringDotNET.FileFormats
 
                         if (tCommand == "TYPE")
                         {
-                            if (a.name.Length > 0 && firstExplicitType)
+                            if (a.name.Length > 0 && hasGeometry)
                             {
                                 CheckImportOptions(a, useMichaelMeier, defaultClass,
                                    overwriteClass, defaultType, overwriteType);
@@ -334,7 +334,7 @@ namespace SoaringDotNET.FileFormats
                                 ret.Add(a);
 
 
-                                firstExplicitType = false;
+                                hasGeometry = false;
 
                                 a = new Airspace();
                                 seg = null;
@@ -540,7 +540,7 @@ namespace SoaringDotNET.FileFormats
                         {
                             // check if we already have some data
 
-                            if (a.name.Length > 0 && firstExplicitType)
+                            if (a.name.Length > 0 && hasGeometry)
                             {
                                 CheckImportOptions(a, useMichaelMeier, defaultClass,
                                     overwriteClass, defaultType, overwriteType);
@@ -548,7 +548,7 @@ namespace SoaringDotNET.FileFormats
                                 ret.Add(a);
 
 
-                                firstExplicitType = false;
+                                hasGeometry = false;
 
                                 a = new Airspace();
 
@@ -603,7 +603,7 @@ namespace SoaringDotNET.FileFormats
 
                         if (tCommand == "POINT")
                         {
-                            firstExplicitType = true;
+                            hasGeometry = true;
 
                             sArr = gc["second"].Value.Split(sep);
 
@@ -640,7 +640,7 @@ namespace SoaringDotNET.FileFormats
 
                         if (tCommand == "CLOCKWISE" || tCommand == "ANTI-CLOCKWISE")
                         {
-                            firstExplicitType = true;
+                            hasGeometry = true;
 
                             // An arc needs a start point from a previous POINT or arc. Its end
                             // point becomes the start of the next segment, so points and arcs can
@@ -686,7 +686,7 @@ namespace SoaringDotNET.FileFormats
 
                         if (tCommand == "CIRCLE")
                         {
-                            firstExplicitType = true;
+                            hasGeometry = true;
 
                             // A circle must be the only shape in an airspace. If a POINT or arc
                             // came before it, the whole import fails.
@@ -766,7 +766,7 @@ namespace SoaringDotNET.FileFormats
 
                 // The last airspace is emitted here, because no following TITLE, TYPE or CLASS
                 // line closes it.
-                if (a.name.Length > 0 && firstExplicitType)
+                if (a.name.Length > 0 && hasGeometry)
                 {
                     CheckImportOptions(a, useMichaelMeier, defaultClass,
                        overwriteClass, defaultType, overwriteType);
