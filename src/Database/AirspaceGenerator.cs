@@ -41,8 +41,7 @@ namespace SoaringDotNET.Database
             ReadSUA(path, country);
 
             // Write to database
-            Country cntr = AppContents.CountryFromDafif(country.code);
-            WriteDatabase(cntr, validTo, destPath);
+            WriteDatabase(AppContents.CountryFromDafif(country.code), validTo, destPath);
         }
 
         public static void WriteDatabase(Country country, ArrayList space, DateTime validTo, 
@@ -97,10 +96,10 @@ namespace SoaringDotNET.Database
                 {
                     // The reader shares the stream and is never disposed, so the stream stays open
                     // for the writer. Reading leaves the position just after the count.
-                    BinaryReader temp = new BinaryReader(stream);
-                    temp.ReadByte(); // magic
-                    revision = temp.ReadString();
-                    num += temp.ReadInt32();
+                    BinaryReader reader = new BinaryReader(stream);
+                    reader.ReadByte(); // magic
+                    revision = reader.ReadString();
+                    num += reader.ReadInt32();
                 } 
 
                 // Write to file
@@ -117,7 +116,7 @@ namespace SoaringDotNET.Database
             finally
             {
                 if (writer != null)
-                    (writer as IDisposable).Dispose();
+                    writer.Dispose();
             }
             stream.Close();
         }
@@ -515,7 +514,6 @@ namespace SoaringDotNET.Database
                         string key = vals[0] + vals[1];
                         if (keys.ContainsKey(key))
                         {
-                            key = vals[0] + vals[1];
                             if (key != curKey)
                             {
                                 curKey = key;
