@@ -40,7 +40,7 @@ namespace SoaringDotNET.Optimization
 			int[] start = new int[3], stop = new int[3];
 			ArrayList resultsList = new ArrayList();
 			FAITriangle[] results = new FAITriangle[25];
-			FAITriangle FAIResult, bestFAI = new FAITriangle();
+			FAITriangle FAIResult;
 			WayPoint wayPoint;
 			FlightPoint fp;
             SectorDefinition sd;
