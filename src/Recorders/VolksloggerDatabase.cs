@@ -212,7 +212,7 @@ namespace SoaringDotNET.Recorders
 			{
 				// Field 16 holds the turnpoint count; ids 49+i that are absent are skipped, so the
 				// task can hold fewer points than this count.
-				int points = (int)declBlock[field+2];
+				int points = declBlock[field+2];
 				for(int i=0;i<points;i++)
 				{
 					if((field = FindDeclarationField(49+i))<0) continue;
@@ -530,7 +530,7 @@ namespace SoaringDotNET.Recorders
             declarationTask.Add(GetWP(pos, declBlock));
             SectorDefinition sector = declarationTask.GetSector(declarationTask.Count - 1);
             Volkslogger.VLSectorTypes type = (Volkslogger.VLSectorTypes)declBlock[pos + 15];
-            sector.directionFrom = (int)declBlock[pos + 13] * 2;
+            sector.directionFrom = declBlock[pos + 13] * 2;
             if (type == Volkslogger.VLSectorTypes.LINE)
             {
                 sector.sectorType = SectorTypes.Line;
@@ -553,13 +553,11 @@ namespace SoaringDotNET.Recorders
 		/// <returns></returns>
         private WayPoint GetWP(int pos, Byte[] buffer)
         {
-            string s;
             WayPoint wp;
             string name;
             int flags, rawlat, rawlon, lat, lon;
 
-            s = System.Text.Encoding.ASCII.GetString(buffer, pos, 6).TrimEnd(' ').ToUpper();
-            name = s;
+            name = System.Text.Encoding.ASCII.GetString(buffer, pos, 6).TrimEnd(' ').ToUpper();
             flags = buffer[pos + 6] & 0x7f;
             rawlat = (0x10000 * (buffer[pos + 7] & 0x7f)) + (0x100 * buffer[pos + 8]) + buffer[pos + 9];
             // Values round-trip to a multiple of 6, because PutWP divided by 6.
@@ -610,13 +608,13 @@ namespace SoaringDotNET.Recorders
 			string s;
 			
 			// Task name
-			s = System.Text.Encoding.ASCII.GetString(dbBlock,(int)pos,14).TrimEnd(' ').ToUpper();
+			s = System.Text.Encoding.ASCII.GetString(dbBlock,pos,14).TrimEnd(' ').ToUpper();
 			pos += 14;
 			t = new Task(s);
 			// Waypoints
 			for(int i=0;i<=10;i++)
 			{
-				wp = i<10 ? this.GetWP((int)pos,dbBlock) : null;
+				wp = i<10 ? this.GetWP(pos,dbBlock) : null;
 				// Stops at the first slot whose name does not start with a letter or digit, such
 				// as 0xFF padding, or after the tenth slot. The first point is added twice as
 				// takeoff and the last as landing; a task with no valid slot stays empty.
@@ -643,7 +641,7 @@ namespace SoaringDotNET.Recorders
 		{
 			char[] whitespace = new char[]{' '};
 			Pilot p = new Pilot();
-			string[] tokens = System.Text.Encoding.ASCII.GetString(dbBlock,(int)pos,16).TrimEnd(whitespace).ToUpper().Split(whitespace,2);
+			string[] tokens = System.Text.Encoding.ASCII.GetString(dbBlock,pos,16).TrimEnd(whitespace).ToUpper().Split(whitespace,2);
 			// Splits into first name and the rest at the first space; a missing part becomes
 			// "UNKNOWN".
 			p.FirstName = tokens.Length>0 ? tokens[0] : "UNKNOWN";
@@ -699,7 +697,7 @@ namespace SoaringDotNET.Recorders
 		{
 			int dsLen = headers[table].dsLength;
 			// Adding is possible, if space is still available and no data has been written yet
-			if(pos+dsLen<12288 && headers[table].lastDs==0xFFFFu)
+			if(pos+dsLen<(int)DBOffsets.DBBEnd && headers[table].lastDs==0xFFFFu)
 			{
 				// Structure can be added
 				Buffer.BlockCopy(ds,0,dbBlock,pos,dsLen);
